@@ -1,0 +1,7 @@
+namespace RENVILIN.eProgram.mqtt
+{
+    public static class ServerManager
+    {
+        public static bool IsConnected;
+    }
+}
