@@ -49,6 +49,9 @@ namespace RENVILIN.eProgram.Settings
         public static string Url
         {
             get {
+                // The api_url setting points the library at another back end, such as a stand-in.
+                var apiUrl = GetSettings("api_url");
+                if (!string.IsNullOrEmpty(apiUrl)) return apiUrl;
                 if (isDev) return devUrl;
                 return formalUrl;
             }

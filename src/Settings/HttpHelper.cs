@@ -12,16 +12,12 @@ namespace RENVILIN.eProgram.Settings
     public static class HttpHelper
     {
         static readonly HttpClient Client;
-        /// <summary>
-        /// The handler is configured but not passed to HttpClient, so the client runs with default
-        /// handler settings.
-        /// </summary>
         static HttpHelper()
         {
             var clientHandler = new HttpClientHandler();
             clientHandler.MaxConnectionsPerServer = 200;
             clientHandler.UseProxy = false;
-            Client = new HttpClient();
+            Client = new HttpClient(clientHandler);
             // The base address is fixed when this type first loads; creating Debug.txt afterwards
             // does not switch the endpoint.
             Client.BaseAddress = new System.Uri(Configure.Url);

@@ -62,7 +62,7 @@ namespace RENVILIN.eProgram.Settings
 
             // With no reply every requested permission is reported as false, so callers always get
             // each key.
-            if (result == null)
+            if (string.IsNullOrEmpty(result))
             {
                 foreach (var item in permission)
                 {

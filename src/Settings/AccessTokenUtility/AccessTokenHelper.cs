@@ -17,7 +17,7 @@ namespace RENVILIN.eProgram.Settings.AccessTokenUtility
             {
                 try
                 {
-                    string[] arr = Configure.mch_access_token.Split('&');
+                    string[] arr = Configure.access_token.Split('&');
                     if (arr.Length > 1)
                     {
                         ExpireIn = DateTime.Parse(arr[1]);

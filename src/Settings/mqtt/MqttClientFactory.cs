@@ -68,7 +68,8 @@ namespace RENVILIN.eProgram.Settings.mqtt
 
             Password = MD5Security.GenerateMD5(Password).ToUpper();
             var clientId = Configure.mch_no + ":" + machine_no;
-            bool ok = await client.ConnectAsync("api.payservice.example", 1883, UserName, Password, clientId);
+            var server = Configure.GetSettings("mqtt_server");
+            bool ok = await client.ConnectAsync(string.IsNullOrEmpty(server) ? "api.payservice.example" : server, 1883, UserName, Password, clientId);
             if (client.IsConnected)
             {
                 await client.SubscribeAsync(clientId);
