@@ -30,7 +30,9 @@ namespace Example
             var response = HttpHelper.PostV2WithMerchantAccessToken("Merchant/v2/example", "{\"hello\":\"world\"}");
             Console.WriteLine($"request: {(int)response.StatusCode} {response.Content.ReadAsStringAsync().Result}");
 
-            Console.WriteLine($"bus connected: {await MqttClientFactory.ConnectAsync(Configure.mch_no, Configure.mch_pass_word, Configure.machine_no)} as {MqttClientFactory.ClientId}");
+            var connected = await MqttClientFactory.ConnectAsync(Configure.mch_no, Configure.mch_pass_word, Configure.machine_no);
+            Console.WriteLine($"bus connected: {connected} as {MqttClientFactory.ClientId}");
+            if (!connected) return;
             Console.WriteLine($"permissions: {string.Join(", ", await Permission.GetAccountPermissionAsync(token))}");
             Console.WriteLine($"may refund: {await Permission.VerifyPermissionAsync(token, "refund")}");
             foreach (var item in await Permission.BatchVerifyUserPermission(token, new[] { "sale", "void" }))
