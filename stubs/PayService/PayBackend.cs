@@ -46,9 +46,10 @@ namespace PayService
 
         static async Task Main(string[] args)
         {
-            using (await StartAsync(args.Length > 0 ? args[0] : DefaultPrefix))
+            var prefix = args.Length > 0 ? args[0] : DefaultPrefix;
+            using (await StartAsync(prefix))
             {
-                Console.WriteLine($"PayService: HTTP on {(args.Length > 0 ? args[0] : DefaultPrefix)}, MQTT on 127.0.0.1:1883");
+                Console.WriteLine($"PayService: HTTP on {prefix}, MQTT on 127.0.0.1:1883");
                 await Task.Delay(Timeout.Infinite);
             }
         }
