@@ -25,7 +25,16 @@ namespace Example
             Configure.machine_no = "01";
             Configure.Save();
 
-            var token = Configure.mch_access_token;
+            string token;
+            try
+            {
+                token = Configure.mch_access_token;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"login failed: {ex.Message}");
+                return;
+            }
             Console.WriteLine($"access token: {token}");
             var response = HttpHelper.PostV2WithMerchantAccessToken("Merchant/v2/example", "{\"hello\":\"world\"}");
             Console.WriteLine($"request: {(int)response.StatusCode} {response.Content.ReadAsStringAsync().Result}");

@@ -266,8 +266,7 @@ namespace RENVILIN.eProgram.Settings
             return dict;
         }
         /// <summary>
-        /// The setter writes to the database at once, but the getter reads the cache, so the new
-        /// value shows only after the cache already holds it.
+        /// The setter writes to the database at once and to the cache that the getter reads.
         /// </summary>
         public static string access_token
         {
@@ -289,6 +288,7 @@ namespace RENVILIN.eProgram.Settings
                     conn.ExecuteNonQuery();
                     conn.CommitTransaction();
                 }
+                SaveSettings("mch_access_token", value, "店铺接入令牌");
 
             }
         }

@@ -115,9 +115,9 @@ namespace RENVILIN.eProgram.Settings
         /// <returns></returns>
         public static  ServiceHost Get(string uuid)
         {
-            if(!hosts.ContainsKey(uuid)) return null;
+            if(!hosts.TryGetValue(uuid, out var host)) return null;
 
-            return hosts[uuid];
+            return host;
         }
         /// <summary>
         /// 根据路径获取服务器连接信息
@@ -129,17 +129,26 @@ namespace RENVILIN.eProgram.Settings
             // Path lookup ignores case because Push stores services with a case-insensitive
             // comparer.
             var items = hosts.Values.Where(x => x.services.ContainsKey(path));
-            // One TcpClient is reused, and only the first host that accepts within 3 seconds is
-            // returned; the list holds at most one entry.
-            TcpClient conn = new TcpClient();
+            // Each host is tried with its own TcpClient, closed again after the try, and only the
+            // first host that accepts within 3 seconds is returned; the list holds at most one entry.
             List<ServiceHost> result = new List<ServiceHost>();
             foreach (var item in items)
             {
-                // Parse throws if a stored address is not a valid IP.
-                if (conn.ConnectAsync(IPAddress.Parse(item.ipaddress), item.port).Wait(3000))
+                using (TcpClient conn = new TcpClient())
                 {
-                    result.Add(item);
-                    break;
+                    try
+                    {
+                        // Parse throws if a stored address is not a valid IP.
+                        if (conn.ConnectAsync(IPAddress.Parse(item.ipaddress), item.port).Wait(3000))
+                        {
+                            result.Add(item);
+                            break;
+                        }
+                    }
+                    catch (AggregateException)
+                    {
+                        // A refused connection moves on to the next host.
+                    }
                 }
             }
             return result;

@@ -43,7 +43,7 @@ namespace Backend.Tests
         {
             Configure.mch_pass_word = "654321";
             AccessTokenHelper.SetAccessToken(string.Empty, DateTime.MinValue);
-            Assert.Empty(AccessTokenHelper.GetAccessToken());
+            Assert.Throws<Exception>(() => AccessTokenHelper.GetAccessToken());
             Configure.mch_pass_word = LibraryFixture.Password;
 
             var token = AccessTokenHelper.GetAccessToken();

@@ -94,7 +94,7 @@ namespace RENVILIN.eProgram.Settings.AccessTokenUtility
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
