@@ -8,11 +8,14 @@ namespace RENVILIN.Data.Source
     /// <summary>
     /// SQLite数据源
     /// </summary>
-    public class Sqlite : IDataSource, IDisposable
+    public class Sqlite : IDisposable
     {
         SqliteConnection connection;
         SqliteCommand command;
 
+        /// <summary>
+        /// Opens the connection; a file data source takes its path as server.
+        /// </summary>
         public void Open(string server, string user, string password, string database, int timeout)
         {
             connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = server, DefaultTimeout = timeout }.ToString());

@@ -17,21 +17,21 @@ namespace RENVILIN.eProgram.Settings.DataBases
         public static Sqlite SqliteHelper()
         {
             var source = new Sqlite();
-            ((IDataSource)source).Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "jsdyh.db"), "", "", "", 10);
+            source.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "jsdyh.db"), "", "", "", 10);
             return source;
         }
 
         static public void Vacumm(this Sqlite conn)
         {
             //增加此句话，大幅降低删除表后，数据库容量膨胀问题
-            ((IDataSource)conn).CommandText = "PRAGMA wal_checkpoint(truncate);";
-            ((IDataSource)conn).ExecuteNonQuery();
+            conn.CommandText = "PRAGMA wal_checkpoint(truncate);";
+            conn.ExecuteNonQuery();
         }
 
         public static MSsqlSource MssqlHelper()
         {
             var source = new MSsqlSource();
-            ((IDataSource)source).Open(Configure.databaseServerIp, Configure.databaseUser, Configure.databasePassword, Configure.databaseName, 10);
+            source.Open(Configure.databaseServerIp, Configure.databaseUser, Configure.databasePassword, Configure.databaseName, 10);
             return source;
         }
     }

@@ -20,8 +20,8 @@ namespace RENVILIN.eProgram.Settings.DataBases
                 script.Add(string.Format("update sys_option set system_value = '{0}' where system_id = 'database_version'", version));
                 foreach (var sql in script)
                 {
-                    ((IDataSource)conn).CommandText = sql;
-                    ((IDataSource)conn).ExecuteNonQuery();
+                    conn.CommandText = sql;
+                    conn.ExecuteNonQuery();
                 }
             }
         }
