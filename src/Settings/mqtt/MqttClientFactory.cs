@@ -33,8 +33,7 @@ namespace RENVILIN.eProgram.Settings.mqtt
                     return false;
                 }))
                 {
-                    MessagePacket remove = null;
-                    MessagePool.TryRemove(packet.MessageId, out remove);
+                    MessagePool.TryRemove(packet.MessageId, out _);
                 }
             }, null, 30000, 30000);
             MessagePool = new ConcurrentDictionary<string, RENVILIN.eProgram.mqtt.MessagePacket>();
