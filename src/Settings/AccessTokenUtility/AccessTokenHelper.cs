@@ -92,10 +92,6 @@ namespace RENVILIN.eProgram.Settings.AccessTokenUtility
                     throw new Exception(CommonHandler.JsonString(backdata, "return_msg"));
                 }
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 AccessTokenLock.ExitWriteLock();
